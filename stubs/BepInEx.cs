@@ -125,9 +125,16 @@ namespace BepInEx.Configuration
             ConfigEntry<T> entry = new ConfigEntry<T> { Value = defaultValue };
             if (saved.TryGetValue(section + "\n" + key, out string text))
             {
-                entry.Value = typeof(T) == typeof(KeyboardShortcut)
-                    ? (T)(object)new KeyboardShortcut(Enum.Parse<KeyCode>(text, true))
-                    : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                try
+                {
+                    entry.Value = typeof(T) == typeof(KeyboardShortcut)
+                        ? (T)(object)new KeyboardShortcut(Enum.Parse<KeyCode>(text, true))
+                        : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                }
+                catch (Exception)
+                {
+                    // A value that does not parse keeps the default, so the rest of the file is still read.
+                }
             }
             if (configDescription.AcceptableValues is AcceptableValueRange<T> range)
             {
