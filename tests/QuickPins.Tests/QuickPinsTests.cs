@@ -10,7 +10,7 @@ using Xunit;
 public class QuickPinsTests
 {
     private const string ConfigPath = "BepInEx/config/com.drabevex.quickpins.cfg";
-    private static readonly string ConfigBefore;
+    private static readonly string ConfigWritten;
     private readonly StringWriter output = new StringWriter();
 
     static QuickPinsTests()
@@ -18,7 +18,7 @@ public class QuickPinsTests
         Directory.CreateDirectory("BepInEx/config");
         File.WriteAllText(ConfigPath, "[General]\nMinDistance = 500\n[Hammer Pin]\nKey = None\n");
         Host.Start();
-        ConfigBefore = File.ReadAllText(ConfigPath);
+        ConfigWritten = File.ReadAllText(ConfigPath);
     }
 
     public QuickPinsTests()
@@ -40,9 +40,9 @@ public class QuickPinsTests
     [Fact]
     public void SettingsAreWrittenAndEditedValuesUsed()
     {
-        Assert.Contains("[General]\n\n## Turn the pin keys on or off.\nEnabled = True\n", ConfigBefore);
-        Assert.Contains("MinDistance = 100\n", ConfigBefore);
-        Assert.Contains("[Portal Pin]\n\n## Key that places a Portal pin", ConfigBefore);
+        Assert.Contains("[General]\n\n## Turn the pin keys on or off.\nEnabled = True\n", ConfigWritten);
+        Assert.Contains("MinDistance = 100\n", ConfigWritten);
+        Assert.Contains("[Portal Pin]\n\n## Key that places a Portal pin", ConfigWritten);
 
         // One pin a frame, the first kind in keypad order winning; Hammer's key is off, so Dot comes first.
         Host.Frame("0 0 0 Keypad5 Keypad3 Keypad4");
